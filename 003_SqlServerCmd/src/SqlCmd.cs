@@ -259,9 +259,8 @@ namespace SqlServerCmd
         /// <returns>调用是否成功</returns>
         public static bool Insert(string tableName, DataTable dt)
         {
-            // tableName is not passed on; DataLink.Insert receives only dt, so the target table is
-            // whatever dt itself names.
             string sError;
+            dt.TableName = tableName;
             return DataLink.Insert(dt, out sError);
         }
 

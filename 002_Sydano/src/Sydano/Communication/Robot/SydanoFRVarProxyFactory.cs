@@ -42,8 +42,6 @@ namespace Sydano.Communication.Robot
         /// <param name="op">方式</param>
         private static string MakeUrlString(string ip, FRCVarType type, FRCVarOperation op)
         {
-            // Unknown is handled in the switch, but any value without a case, such as NumericReg,
-            // leaves the type empty and sends "type=".
             string f = string.Empty;
 
             switch (type)
@@ -53,6 +51,9 @@ namespace Sydano.Communication.Robot
                     break;
                 case FRCVarType.Flag:
                     f = FRCVarType.Flag.ToString();
+                    break;
+                case FRCVarType.NumericReg:
+                    f = FRCVarType.NumericReg.ToString();
                     break;
                 case FRCVarType.Alarm:
                     f = FRCVarType.Alarm.ToString();
