@@ -53,7 +53,7 @@ CREATE TABLE IF NOT EXISTS MIS_MOBY (
   EngineTypeID INT,
   EngineType VARCHAR(50),
   EngineID VARCHAR(50),
-  PalletCode INT,
+  OrderFlag INT,
   OrderForm VARCHAR(50),
   QualityMask INT,
   RepairFlag INT,

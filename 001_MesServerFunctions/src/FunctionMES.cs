@@ -88,7 +88,7 @@ namespace MesServerFunctions
 
                 System.Data.DataTable dt = null;
                 string errorMsg = null;
-                DataLinkMesWork1.DataAccess.ExecuteStoredProcedure(spName, ref sqlParams, ref dt, ref errorMsg);
+                DataLinkMesWork.DataLink.ExecuteStoredProcedure(spName, ref sqlParams, ref dt, ref errorMsg);
 
                 if (!string.IsNullOrWhiteSpace(errorMsg))
                 {
@@ -189,7 +189,7 @@ namespace MesServerFunctions
             indexParams[5].Direction = ParameterDirection.Output;
 
             string indexError = null;
-            DataLinkMesWork1.DataAccess.ExecuteStoredProcedure("测量数据合格索引_增加_测试设备", ref indexParams, ref indexError);
+            DataLinkMesWork.DataLink.ExecuteStoredProcedure("测量数据合格索引_增加_测试设备", ref indexParams, ref indexError);
             if (!string.IsNullOrWhiteSpace(indexError))
             {
                 message = "写入静置质量索引失败：" + indexError;
@@ -229,7 +229,7 @@ namespace MesServerFunctions
                 };
 
                 string qualityError = null;
-                DataLinkMesWork1.DataAccess.ExecuteStoredProcedure("测量数据合格_增加_测试设备", ref qualityParams, ref qualityError);
+                DataLinkMesWork.DataLink.ExecuteStoredProcedure("测量数据合格_增加_测试设备", ref qualityParams, ref qualityError);
                 if (!string.IsNullOrWhiteSpace(qualityError))
                 {
                     message = "写入静置质量明细失败：" + qualityError;
@@ -432,6 +432,7 @@ namespace MesServerFunctions
                     break;
                 case "14":
                     fun_HeartBeatMIS(e);
+                    fun_HeartBeatPLC(e);
                     break;
                 case "61"://重置报警
                     MesServerWork.MIS_BASE.Write_MesErrorType(opName, 0);
