@@ -19,7 +19,7 @@ namespace FanucRobot
         /// 变量表：键如 Flag[1]、NumericReg[2]、SystemVar[$NAME]、DigitalInput[3]，值带类型后缀如 TRUE_BOOL、12_INT
         /// </summary>
         public readonly Dictionary<string, string> Vars = new Dictionary<string, string>();
-        public readonly List<string> Alarms = new List<string>();
+        private readonly List<string> Alarms = new List<string>();
         public string SelectedTpe = "";
 
         public RobotStandIn(int port)
@@ -50,7 +50,7 @@ namespace FanucRobot
         /// <summary>
         /// 按请求参数处理一次读写，返回应答报文
         /// </summary>
-        public string Answer(NameValueCollection q)
+        private string Answer(NameValueCollection q)
         {
             string type = q["type"] ?? "";
             bool read = q["op"] == "READ";
