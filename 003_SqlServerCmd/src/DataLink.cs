@@ -252,7 +252,7 @@ namespace DataLinkMesWork
         {
             long newId = 0;
             bool ok = Run("INSERT INTO `" + tableName + "` SET " + Columns(paramData, "v", ","), false, Renamed(paramData, "v"),
-                cmd => { cmd.ExecuteNonQuery(); newId = cmd.LastInsertedId; }, out sError);
+                cmd => { cmd.ExecuteNonQuery(); newId = LastInsertId(cmd); }, out sError);
             id = newId;
             return ok;
         }
