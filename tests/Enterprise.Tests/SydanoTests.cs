@@ -44,6 +44,7 @@ namespace Enterprise.Tests
             f.CreateWriteSystemVarRequest(ip, "$B", true).GetResponse();
             f.CreateWriteSystemVarRequest(ip, "$I", 12).GetResponse();
             f.CreateWriteSystemVarRequest(ip, "$F", 1.5f).GetResponse();
+            f.CreateWriteSystemVarRequest(ip, "$PI", 3.14159f).GetResponse();
             f.CreateWriteSystemVarRequest(ip, "$S", "abc").GetResponse();
 
             SydanoFRCVarResponse b = f.CreateReadSystemVarRequest(ip, "$B").GetResponse();
@@ -55,6 +56,7 @@ namespace Enterprise.Tests
             Assert.Equal(12, i.ParseVarValue);
             Assert.Equal(typeof(float?), fl.ParsedValueType);
             Assert.Equal(1.5f, fl.ParseVarValue);
+            Assert.Equal(3.14159f, f.CreateReadSystemVarRequest(ip, "$PI").GetResponse().ParseVarValue);
             Assert.Equal(typeof(string), s.ParsedValueType);
             Assert.Equal("abc", s.ParseVarValue);
         }

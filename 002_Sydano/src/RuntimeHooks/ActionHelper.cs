@@ -28,7 +28,7 @@ if(type==(System.Type)null)return;
 // The resource manager property is non-public and static, so it is read by reflection.
 object resMgrObj=type.InvokeMember("ResourceManager", BindingFlags.GetProperty | BindingFlags.NonPublic | BindingFlags.Static, null, null, new object[0]);
 if(resMgrObj==null)return;
-FieldInfo innerFieldInfo = type.GetField("disableToAccessComObject", BindingFlags.Instance | BindingFlags.NonPublic);
+FieldInfo innerFieldInfo = resMgrObj.GetType().GetField("disableToAccessComObject", BindingFlags.Instance | BindingFlags.NonPublic);
 if(innerFieldInfo==(FieldInfo)null)return;
 innerFieldInfo.SetValue(resMgrObj, p);
 }}}

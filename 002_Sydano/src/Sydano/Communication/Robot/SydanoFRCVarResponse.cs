@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 namespace Sydano.Communication.Robot
 {
@@ -73,14 +74,13 @@ namespace Sydano.Communication.Robot
                 if (this.VarValue.EndsWith("_REAL"))
                 {
                     float result;
-                    // The current culture decides the decimal separator, so "1.5_REAL" may not
-                    // parse where ',' is the separator.
-                    if (float.TryParse(this.VarValue.Replace("_REAL", string.Empty), out result))
+                    // The robot always writes a '.', so the invariant culture reads "1.5_REAL".
+                    if (float.TryParse(this.VarValue.Replace("_REAL", string.Empty), NumberStyles.Float, CultureInfo.InvariantCulture, out result))
                         return result;
                     return null;
                 }
                 if (this.VarValue.EndsWith("_STR"))
-                    return this.VarValue.Replace("_STR", string.Empty);
+                    return this.VarValue.Substring(0, this.VarValue.Length - "_STR".Length);
                 return null;
             }
         }

@@ -111,6 +111,7 @@ namespace Sydano.Communication.Robot
                 else
                     res.ErrorMsg = "请求失败：未知原因";
 
+                response.Close();
                 return res;
             }
             // The reader detects the text encoding from the byte order mark.

@@ -1,5 +1,5 @@
 using System;
-using System.Web;
+using System.Globalization;
 
 namespace Sydano.Communication.Robot
 {
@@ -151,10 +151,10 @@ namespace Sydano.Communication.Robot
         public SydanoFRVarProxy CreateRaiseSystemAlarmRequest(string ip, string alarmText)
         {
             //替换掉可能存在的不能显示的字符
-            alarmText = HttpUtility.UrlPathEncode(alarmText);
+            alarmText = Uri.EscapeDataString(alarmText);
 
-            // Encoding first means spaces become %20, so the address passes the no-space check in
-            // GetResponse.
+            // Encoding first means spaces become %20 and '&', '#', '=' are escaped too, so the text
+            // stays one query value and the address passes the no-space check in GetResponse.
             return new SydanoFRVarProxy(MakeUrlString(ip, FRCVarType.Alarm, FRCVarOperation.Write) + "&alarmtxt=" + alarmText);
         }
 
@@ -200,9 +200,8 @@ namespace Sydano.Communication.Robot
         /// <param name="varValue">变量的值</param>
         public SydanoFRVarProxy CreateWriteSystemVarRequest(string ip, string varName, float varValue)
         {
-            // "F" gives two decimals in the current culture, so 3.14159 becomes "3.14", and some
-            // cultures write "3,14".
-            return new SydanoFRVarProxy(MakeUrlString(ip, FRCVarType.SystemVar, FRCVarOperation.Write) + string.Format("&varname={0}&value={1:F}", varName, varValue));
+            // "R" keeps every digit of the value, and the invariant culture always writes a '.'.
+            return new SydanoFRVarProxy(MakeUrlString(ip, FRCVarType.SystemVar, FRCVarOperation.Write) + string.Format(CultureInfo.InvariantCulture, "&varname={0}&value={1:R}", varName, varValue));
         }
 
         /// <summary>
@@ -214,9 +213,9 @@ namespace Sydano.Communication.Robot
         [Obsolete("Please use float type as varValue, not double type",false)]
         public SydanoFRVarProxy CreateWriteSystemVarRequest(string ip, string varName, double varValue)
         {
-            // This overload is marked obsolete but still builds an address. Its value is rounded
-            // to two decimals in the same way as the float overload.
-            return new SydanoFRVarProxy(MakeUrlString(ip, FRCVarType.SystemVar, FRCVarOperation.Write) + string.Format("&varname={0}&value={1:F}", varName, varValue));
+            // This overload is marked obsolete but still builds an address. Its value is written
+            // in the same way as the float overload.
+            return new SydanoFRVarProxy(MakeUrlString(ip, FRCVarType.SystemVar, FRCVarOperation.Write) + string.Format(CultureInfo.InvariantCulture, "&varname={0}&value={1:R}", varName, varValue));
         }
 
         /// <summary>
