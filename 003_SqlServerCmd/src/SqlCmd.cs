@@ -225,9 +225,8 @@ namespace SqlServerCmd
         /// <param name="paramData">列名和数据</param>
         public static bool Insert(string tableName, ParamData[] paramData)
         {
-            // Unlike the query wrappers, the Insert, UpDate and Delete methods do not call
-            // InitSystem, so they depend on DataLink already being initialised by an earlier call.
             string sError;
+            if (!InitSystem()) return false;
             return DataLink.Insert(tableName, paramData, out sError);
         }
         /// <summary>
@@ -238,6 +237,7 @@ namespace SqlServerCmd
         public static bool Insert(DataTable dt)
         {
             string sError;
+            if (!InitSystem()) return false;
             return DataLink.Insert(dt, out sError);
         }
         /// <summary>
@@ -248,7 +248,9 @@ namespace SqlServerCmd
         /// <param name="id">最后插入的数据的主键ID</param>
         public static bool Insert(string tableName, ParamData[] paramData,out long id)
         {
+            id = 0;
             string sError;
+            if (!InitSystem()) return false;
             return DataLink.Insert(tableName, paramData, out id, out sError);
         }
         /// <summary>
@@ -261,6 +263,7 @@ namespace SqlServerCmd
         {
             string sError;
             dt.TableName = tableName;
+            if (!InitSystem()) return false;
             return DataLink.Insert(dt, out sError);
         }
 
@@ -274,6 +277,7 @@ namespace SqlServerCmd
         public static bool UpDate(string tableName, ParamData[] paramSet, ParamData[] paramWhere)
         {
             string sError;
+            if (!InitSystem()) return false;
             // Forwards to DataLink.UpData; the public name here is UpDate.
             return DataLink.UpData(tableName, paramSet, paramWhere, out sError);
         }
@@ -287,6 +291,7 @@ namespace SqlServerCmd
         public static bool Delete(string tableName, ParamData[] paramWhere)
         {
             string sError;
+            if (!InitSystem()) return false;
             return DataLink.Delete(tableName, paramWhere, out sError);
         }
 

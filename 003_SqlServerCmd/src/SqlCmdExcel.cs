@@ -172,12 +172,12 @@ namespace SqlServerCmd
                         // GetFullPath has resolved any ".." in the download name. Files whose
                         // resolved path leaves the working directory are not written.
                         if (!fileName.StartsWith(basePrefix, System.StringComparison.OrdinalIgnoreCase)) return;
-                        System.IO.FileStream CurrentFileStream = null;
                         // Create overwrites an existing file of the same name. b.Length is only
                         // the buffer size; it does not limit the file.
-                        CurrentFileStream = System.IO.File.Create(fileName, b.Length);
-                        CurrentFileStream.Write(b, 0, b.Length);
-                        CurrentFileStream.Close();
+                        using (System.IO.FileStream CurrentFileStream = System.IO.File.Create(fileName, b.Length))
+                        {
+                            CurrentFileStream.Write(b, 0, b.Length);
+                        }
                         OpenExcel(fileName);
                     }
                 }

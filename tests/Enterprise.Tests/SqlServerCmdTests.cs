@@ -83,7 +83,9 @@ namespace Enterprise.Tests
         [Fact]
         public void InsertUpdateAndDelete()
         {
+            DataLink.InitSystemIsOk = false;
             Assert.True(SqlCmd.Insert("工位日志", new[] { P("工位号", mark), P("级别", "A") }));
+            Assert.True(DataLink.InitSystemIsOk);
             long id;
             Assert.True(SqlCmd.Insert("工位日志", new[] { P("工位号", mark), P("级别", "B") }, out id));
             Assert.True(id > 0);
@@ -97,8 +99,12 @@ namespace Enterprise.Tests
             rows.Rows[0]["级别"] = "D";
             Assert.True(SqlCmd.Insert(rows));
 
+            DataLink.InitSystemIsOk = false;
             Assert.True(SqlCmd.UpDate("工位日志", new[] { P("内容", "改") }, new[] { P("ID", id) }));
+            Assert.True(DataLink.InitSystemIsOk);
+            DataLink.InitSystemIsOk = false;
             Assert.True(SqlCmd.Delete("工位日志", new[] { P("工位号", mark), P("级别", "A") }));
+            Assert.True(DataLink.InitSystemIsOk);
 
             DataTable dt = Logs();
             Assert.Equal(new object[] { "B", "C", "D" }, new[] { dt.Rows[0]["级别"], dt.Rows[1]["级别"], dt.Rows[2]["级别"] });
