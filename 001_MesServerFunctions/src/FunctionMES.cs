@@ -21,7 +21,7 @@ namespace MesServerFunctions
         private const string ManualStaticLocation = "777777";
         private const string ManualStaticOperator = "PAD";
         private static readonly object ManualStaticMinutesLocker = new object();
-        private static readonly Dictionary<string, decimal> ManualStaticMinutesByEngine = new Dictionary<string, decimal>();
+        private static readonly Dictionary<string, decimal> ManualStaticMinutesByEngine = new Dictionary<string, decimal>(StringComparer.OrdinalIgnoreCase);
 
         private class ManualStaticOutProduct
         {
@@ -170,7 +170,7 @@ namespace MesServerFunctions
             int idTagCF = 0;
 
             decimal minStaticMinutes;
-            if (!TryGetManualStaticMinutesForProduct(engineID, out minStaticMinutes))
+            if (!TryGetManualStaticMinutesForProduct(engineID.Trim(), out minStaticMinutes))
             {
                 message = "未找到PAD确认的最小静置标准，请在PAD重新确认上线后再保存：" + engineID;
                 return false;
@@ -574,7 +574,7 @@ namespace MesServerFunctions
                 catch (Exception ex)
                 {
                     MyLogHelper.Error("Function1062.EngineTypeGetOver", ex.Message);
-                    MisDataFun.LogRecording_OP(ManualStaticOutOpName, "ERROR", "EngineTypeGetOver", ex.Message);
+                    WriteManualStaticEngineError(((CustomeEvetnArgs)e).OpName, "进站验证失败：" + ex.Message);
                 }
             }
         }
@@ -716,7 +716,7 @@ namespace MesServerFunctions
             catch (Exception ex)
             {
                 MyLogHelper.Error("Function1062.MesRead", ex.Message);
-                MisDataFun.LogRecording_OP(ManualStaticOutOpName, "ERROR", "MesRead", ex.Message);
+                WriteManualStaticMesReadError(((CustomeEvetnArgs)e).OpName, "保存静置数据失败：" + ex.Message);
             }
         }
 

@@ -234,6 +234,12 @@ namespace Enterprise.Tests
 
             Plc("MesRead", 19, "\"0\"");
             Assert.Equal(new object[] { -99, false, false }, new[] { Signal("OpNameIsOk"), Signal("MesWorkFinish"), Signal("MesReadOver") });
+
+            // PLC 给出的产品码带空格、大小写与 PAD 确认的不同
+            string padded = Confirmed();
+            CheckedIn(padded.ToLower() + " ");
+            Plc("MesRead", 19, "\"1\"");
+            Assert.Equal(new object[] { 1, true, true }, new[] { Signal("OpNameIsOk"), Signal("MesWorkFinish"), Signal("MesReadOver") });
         }
 
         [Fact]
