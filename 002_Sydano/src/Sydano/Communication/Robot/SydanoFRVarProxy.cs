@@ -75,10 +75,8 @@ namespace Sydano.Communication.Robot
 
             ActionHelper.ConfigureHook(true);
 
-            WebClient webClient = new WebClient();
-
             string respValue = null;
-            var request = System.Net.WebRequest.CreateHttp(this.lastReqUrl) as HttpWebRequest;
+            var request = System.Net.WebRequest.CreateHttp(this.lastReqUrl);
             request.Method = "GET";             //这里的请求方法似乎是没有影响的
             request.KeepAlive = false;          //默认的HTTP请求格式是长连接，为了方便使用，指定为短连接
             // The timeout is in milliseconds and also covers the connection attempt.

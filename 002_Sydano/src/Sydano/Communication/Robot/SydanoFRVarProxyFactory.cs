@@ -42,47 +42,47 @@ namespace Sydano.Communication.Robot
         /// <param name="op">方式</param>
         private static string MakeUrlString(string ip, FRCVarType type, FRCVarOperation op)
         {
-            string f = string.Empty;
+            string typeName = string.Empty;
 
             switch (type)
             {
                 case FRCVarType.Unknown:
-                    f = FRCVarType.Unknown.ToString();
+                    typeName = FRCVarType.Unknown.ToString();
                     break;
                 case FRCVarType.Flag:
-                    f = FRCVarType.Flag.ToString();
+                    typeName = FRCVarType.Flag.ToString();
                     break;
                 case FRCVarType.NumericReg:
-                    f = FRCVarType.NumericReg.ToString();
+                    typeName = FRCVarType.NumericReg.ToString();
                     break;
                 case FRCVarType.Alarm:
-                    f = FRCVarType.Alarm.ToString();
+                    typeName = FRCVarType.Alarm.ToString();
                     break;
                 case FRCVarType.SystemVar:
-                    f = FRCVarType.SystemVar.ToString();
+                    typeName = FRCVarType.SystemVar.ToString();
                     break;
                 case FRCVarType.DigitalInput:
-                    f = FRCVarType.DigitalInput.ToString();
+                    typeName = FRCVarType.DigitalInput.ToString();
                     break;
                 case FRCVarType.DigitalOutput:
-                    f = FRCVarType.DigitalOutput.ToString();
+                    typeName = FRCVarType.DigitalOutput.ToString();
                     break;
                 case FRCVarType.OperatorPanelInput:
-                    f = FRCVarType.OperatorPanelInput.ToString();
+                    typeName = FRCVarType.OperatorPanelInput.ToString();
                     break;
                 case FRCVarType.OperatorPanelOutput:
-                    f = FRCVarType.OperatorPanelOutput.ToString();
+                    typeName = FRCVarType.OperatorPanelOutput.ToString();
                     break;
                 case FRCVarType.SpecialOperationReset:
-                    f = FRCVarType.SpecialOperationReset.ToString();
+                    typeName = FRCVarType.SpecialOperationReset.ToString();
                     break;
                 case FRCVarType.SpecialOperationSelectTpe:
-                    f = FRCVarType.SpecialOperationSelectTpe.ToString();
+                    typeName = FRCVarType.SpecialOperationSelectTpe.ToString();
                     break;
             }
 
             // Any operation other than Read is sent as WRITE.
-            return string.Format(SydanoFRVarProxyFactory.urlFormat, ip, KarelProgameName, f, op == FRCVarOperation.Read ? "READ" : "WRITE");
+            return string.Format(SydanoFRVarProxyFactory.urlFormat, ip, KarelProgameName, typeName, op == FRCVarOperation.Read ? "READ" : "WRITE");
         }
 
         /// <summary>
