@@ -100,8 +100,7 @@ namespace SqlServerCmd
 
             // The result of DataLink.ExecuteDataset is passed back as is, even when no table was
             // returned; dt can be null while the method returns true.
-            bool aa = false;
-            aa = DataLink.ExecuteDataset(sql, out ds);
+            bool result = DataLink.ExecuteDataset(sql, out ds);
             if (ds != null)
             {
                 // Only the first table is kept. Any further result sets from a multi-statement
@@ -111,7 +110,7 @@ namespace SqlServerCmd
                     dt = ds.Tables[0];
                 }
             }
-            return aa;
+            return result;
         }
         /// <summary>
         /// 执行 sql 语句

@@ -151,7 +151,7 @@ namespace SqlServerCmd
         {
             // Writes the stored bytes into the working directory under the download name, then
             // opens the file. Every error is swallowed by the empty catch below.
-            byte[] b = null;
+            byte[] fileByte = null;
             
             string fileName;
             DataTable dt;
@@ -163,7 +163,7 @@ namespace SqlServerCmd
                 {
                     if (dt.Rows.Count > 0)
                     {
-                        b = (byte[])dt.Rows[0]["文件内容"];
+                        fileByte = (byte[])dt.Rows[0]["文件内容"];
                         string baseDir = System.IO.Path.GetFullPath(System.IO.Directory.GetCurrentDirectory());
                         // A trailing separator is added so that a sibling path such as C:\work2
                         // cannot pass the prefix check for C:\work.
@@ -172,11 +172,11 @@ namespace SqlServerCmd
                         // GetFullPath has resolved any ".." in the download name. Files whose
                         // resolved path leaves the working directory are not written.
                         if (!fileName.StartsWith(basePrefix, System.StringComparison.OrdinalIgnoreCase)) return;
-                        // Create overwrites an existing file of the same name. b.Length is only
+                        // Create overwrites an existing file of the same name. fileByte.Length is only
                         // the buffer size; it does not limit the file.
-                        using (System.IO.FileStream CurrentFileStream = System.IO.File.Create(fileName, b.Length))
+                        using (System.IO.FileStream CurrentFileStream = System.IO.File.Create(fileName, fileByte.Length))
                         {
-                            CurrentFileStream.Write(b, 0, b.Length);
+                            CurrentFileStream.Write(fileByte, 0, fileByte.Length);
                         }
                         OpenExcel(fileName);
                     }
