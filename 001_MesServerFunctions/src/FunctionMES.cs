@@ -381,10 +381,10 @@ namespace MesServerFunctions
         {
             List<string> dataList = MisDataFun.GetCmdStringList(recData);
 
-            string cmdType = dataList[0].ToString();
-            string tagID = dataList[1].ToString();
-            string opName = dataList[2].ToString();
-            string TagData = dataList[3].ToString();
+            string cmdType = dataList[0];
+            string tagID = dataList[1];
+            string opName = dataList[2];
+            string TagData = dataList[3];
             CustomeEvetnArgs e = new CustomeEvetnArgs();
             switch (cmdType)
             {
@@ -619,8 +619,7 @@ namespace MesServerFunctions
                 string opName = Convert.ToString(customEvevtArgument.OpName);
                 int flagValue = Convert.ToInt32(customEvevtArgument.TagValue);
                 int heartBeatPLC = Convert.ToInt32(MesServerWork.MIS_BASE.Read_TagValueByTagTypeID(14, opName));
-                string sDataEngineType = "MES|HeartBeatPLC|" + opName + "|" + heartBeatPLC;
-                SendMessage.AsyncSendMessage(sDataEngineType);
+                SendMessage.AsyncSendMessage("MES|HeartBeatPLC|" + opName + "|" + heartBeatPLC);
             }
             catch (Exception ex)
             {
@@ -881,7 +880,7 @@ namespace MesServerFunctions
         {
             MesServerWork.MIS_BASE.GetEngineTypeFromDB(opName, out int iEngineTypeID, out string sEngineType, out string sEngineID, out int iOrderform);
             MesServerWork.MIS_BASE.Read_WorkStart(opName, out bool bTray);
-            MesServerWork.MIS_BASE.Read_PartLoad(opName, out bool bIsNCrGet);
+            MesServerWork.MIS_BASE.Read_PartLoad(opName, out bool bPartLoad);
             MesServerWork.MIS_BASE.Read_EngineGetOver_PLC(opName, out bool bEngineTypeGetOver_PLC);
             MesServerWork.MIS_BASE.Read_FixAllow(opName, out bool bFixedOk);
             MesServerWork.MIS_BASE.Read_QualityData_Read_CF(opName, out bool bMesRead);
@@ -894,7 +893,7 @@ namespace MesServerFunctions
                 SendMessageFun.SendMessage("5123", "1111", opName);
 
             SendMessageFun.SendInfomation("WorkStart", Convert.ToString(Convert.ToInt32(bTray)), opName);
-            SendMessageFun.SendInfomation("PartLoad", Convert.ToString(Convert.ToInt32(bIsNCrGet)), opName);
+            SendMessageFun.SendInfomation("PartLoad", Convert.ToString(Convert.ToInt32(bPartLoad)), opName);
             SendMessageFun.SendInfomation("EngineTypeGetOverPLC", Convert.ToString(Convert.ToInt32(bEngineTypeGetOver_PLC)), opName);
             SendMessageFun.SendInfomation("FixAllow", Convert.ToString(Convert.ToInt32(bFixedOk)), opName);
             SendMessageFun.SendInfomation("MesRead", Convert.ToString(Convert.ToInt32(bMesRead)), opName);
@@ -927,15 +926,13 @@ namespace MesServerFunctions
                 string flagValue = customEvevtArgument.TagValue.ToString();
                 if (flagValue == "1")
                 {
-                    string messageTemp = "工件到位！";
-                    MisDataFun.LogRecording_OP(opName, "INFO", "MIS", messageTemp);
+                    MisDataFun.LogRecording_OP(opName, "INFO", "MIS", "工件到位！");
                     MisDataFun.MOBY_TrayStart_Update(opName);
                     MesServerWork.MIS_BASE.Write_TagValueByTagTypeID(34, opName, false);
                 }
                 else
                 {
-                    string messageTemp = "工件离开！";
-                    MisDataFun.LogRecording_OP(opName, "INFO", "MIS", messageTemp);
+                    MisDataFun.LogRecording_OP(opName, "INFO", "MIS", "工件离开！");
                     MesServerWork.MIS_BASE.Write_EngineTypeGetOver_MES(opName, false);
                     MesServerWork.MIS_BASE.Write_MesWorkFinish(opName, false);
                     MesServerWork.MIS_BASE.Write_FalseGO(opName, false);
@@ -951,7 +948,7 @@ namespace MesServerFunctions
             }
             catch (Exception ex)
             {
-                MisDataFun.LogRecording_OP("Function1062", "ERROR", "WorkStart", ex.Message.ToString());
+                MisDataFun.LogRecording_OP("Function1062", "ERROR", "WorkStart", ex.Message);
             }
         }
         #endregion

@@ -128,12 +128,12 @@ namespace MesServerWork
         /// <summary>
         /// 数据库中工位的当前产品（MIS_MOBY）
         /// </summary>
-        public static void GetEngineTypeFromDB(string opName, out int engineTypeID, out string engineType, out string engineID, out int orderForm)
+        public static void GetEngineTypeFromDB(string opName, out int engineTypeID, out string engineType, out string engineID, out int orderFlag)
         {
             engineTypeID = 0;
             engineType = "";
             engineID = "";
-            orderForm = 0;
+            orderFlag = 0;
             ParamData[] p = { new ParamData { name = "OpName", value = opName } };
             DataTable dt;
             if (!SqlCmd.ExecuteSql("SELECT EngineTypeID, EngineType, EngineID, OrderFlag FROM MIS_MOBY WHERE OpName=@OpName", ref p, out dt) || dt.Rows.Count == 0)
@@ -141,7 +141,7 @@ namespace MesServerWork
             engineTypeID = Convert.ToInt32(dt.Rows[0]["EngineTypeID"]);
             engineType = Convert.ToString(dt.Rows[0]["EngineType"]);
             engineID = Convert.ToString(dt.Rows[0]["EngineID"]);
-            orderForm = Convert.ToInt32(dt.Rows[0]["OrderFlag"]);
+            orderFlag = Convert.ToInt32(dt.Rows[0]["OrderFlag"]);
         }
     }
 }
