@@ -250,8 +250,8 @@ namespace MesServerFunctions
                 return false;
             }
 
-            MesServerWork.MIS_BASE.Read_PartLoad(opName, out bool getOver);
-            if (!getOver)
+            MesServerWork.MIS_BASE.Read_PartLoad(opName, out bool partLoad);
+            if (!partLoad)
             {
                 message = "PLC尚未申请上线，不允许扫码确认";
                 return false;
@@ -309,8 +309,8 @@ namespace MesServerFunctions
                 return false;
 
             bool timeEnough = IsManualStaticTimeEnough(staticOutData, minStaticMinutes, out string timeMessage);
-            MesServerWork.MIS_BASE.Read_PartLoad(opName, out bool getOver);
-            bool canConfirm = timeEnough && getOver;
+            MesServerWork.MIS_BASE.Read_PartLoad(opName, out bool partLoad);
+            bool canConfirm = timeEnough && partLoad;
             string reason = canConfirm ? "允许确认上线" :
                 (!timeEnough ? timeMessage : "PLC尚未申请上线，不允许确认上线");
             resultMessage = string.Join("^", new[]
@@ -323,7 +323,7 @@ namespace MesServerFunctions
                 staticOutData.StartTime.ToString("yyyy-MM-dd HH:mm:ss"),
                 staticOutData.Minutes.ToString("0.##"),
                 minStaticMinutes.ToString("0.##"),
-                getOver ? "1" : "0",
+                partLoad ? "1" : "0",
                 canConfirm ? "1" : "0",
                 reason
             });

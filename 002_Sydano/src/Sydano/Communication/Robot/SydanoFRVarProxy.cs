@@ -127,35 +127,35 @@ namespace Sydano.Communication.Robot
             }
 
             //分离返回的报文
-            string[] ss = respValue.Split(new string[] { "原因：" + Environment.NewLine }, StringSplitOptions.None);
+            string[] parts = respValue.Split(new string[] { "原因：" + Environment.NewLine }, StringSplitOptions.None);
             //1. 获取到被替换的结果
-            ss[1] = ss[1].Trim();
+            parts[1] = parts[1].Trim();
 
             //2. 进一步分析返回的结果，这里的报文格式如：new-message~success( 或 fail(
 
-            if (string.IsNullOrEmpty(ss[0]))
+            if (string.IsNullOrEmpty(parts[0]))
             {
                 // When the reply has nothing before the marker, the text after it is treated as
                 // the error message.
-                res.ErrorMsg = ss[1];
+                res.ErrorMsg = parts[1];
                 return res;
             }
             else
             {
                 // A reply whose first part is neither "new-message" nor "message1" leaves
                 // OperationOk false and ErrorMsg empty.
-                if (ss[0] == "new-message")
+                if (parts[0] == "new-message")
                 {
                     //如果是写操作，返回的结果是new-message~success(0)~
-                    res.OperationOk = ss[1] == "success(0)";
+                    res.OperationOk = parts[1] == "success(0)";
                 }
-                else if (ss[0] == "message1")
+                else if (parts[0] == "message1")
                 {
                     //如果是读操作，返回的结果是message1~success(var值)
-                    res.OperationOk = ss[1] != "fail()";
+                    res.OperationOk = parts[1] != "fail()";
                     // The raw text, including its type suffix, is kept so that ParsedValueType and
                     // ParseVarValue can read it.
-                    res.VarValue = ss[1];
+                    res.VarValue = parts[1];
                 }
             }
 
